@@ -65,8 +65,8 @@ internal static class Display {
     }
     static Binding BindingOf(Text t) => cache.GetValue(t, create);
     internal static int Target(Text t, int original) {
-        // 0 means leave the size unchanged.
-        if (original <= 0 || !Active || t == null) return 0;
+        // 0 means leave the size unchanged; so is a size already at or above the maximum.
+        if (original <= 0 || original >= BoostPolicy.MaxSize || !Active || t == null) return 0;
         if (!BoostPolicy.Candidate(BindingOf(t).Control)) return 0;
         float scale = CanvasScale(t);
         if (scale <= 0f) return 0;
