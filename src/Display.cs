@@ -240,8 +240,7 @@ internal static class GameOptionRow {
         MethodInfo target = AccessTools.DeclaredMethod(typeof(UIOptionWindow), "TempOptionToUI");
         // A missing refresh method only warns; the add-on still runs without the slider.
         if (target == null) { Warn("The options window refresh was not found; the text-size slider is not added."); return; }
-            MethodInfo after = AccessTools.DeclaredMethod(typeof(GameOptionRow), nameof(AfterRefresh));
-        harmony.Patch(target, postfix: new HarmonyMethod(after));
+        harmony.Patch(target, postfix: new HarmonyMethod(AccessTools.DeclaredMethod(typeof(GameOptionRow), nameof(AfterRefresh))));
     }
     const string RowName = "text-size-boost";
     /// <summary>
