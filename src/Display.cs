@@ -77,7 +77,7 @@ internal static class Display {
         // rounded to 0, raised to 1.
         if (delta < 1) delta = 1;
         // Widened to long so original + delta cannot overflow; the result never exceeds 96.
-        return (int)Math.Min((long)BoostPolicy.MaxSize, (long)original + delta);
+        return (int)Math.Min(BoostPolicy.MaxSize, (long)original + delta);
     }
     internal static float CanvasScale(Text t) {
         Canvas canvas = t != null ? t.canvas : null;
