@@ -10,9 +10,9 @@ internal static class BoostPolicy {
     /// A null control, meaning no catalogue entry matched the text's path, is never boosted. Key
     /// and section checks are ordinal and case-sensitive.
     /// </summary>
-    internal static bool Candidate(Control f) {
-        if (f == null) return false;
-        string k = f.Key, s = f.Section;
+    internal static bool Candidate(Control control) {
+        if (control == null) return false;
+        string k = control.Key, s = control.Section;
         // Keys containing "Input" or "Placeholder" are excluded in every section, not only the
         // sections listed below.
         if (k.IndexOf("Input", StringComparison.Ordinal) >= 0 ||

@@ -60,8 +60,8 @@ internal static class Display {
     }
     static Binding MakeBinding(Text text) {
         string path = PathOf(text.transform);
-        Control f = catalog.Match(path);
-        return new Binding { Path = path, Control = f, Role = VisibilityPolicy.Classify(f) };
+        Control control = catalog.Match(path);
+        return new Binding { Path = path, Control = control, Role = VisibilityPolicy.Classify(control) };
     }
     static Binding BindingOf(Text t) => cache.GetValue(t, create);
     internal static int Target(Text t, int original) {

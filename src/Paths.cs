@@ -54,7 +54,7 @@ internal sealed class Catalog {
                 throw new FormatException("Invalid control row " + n);
             string suffix = Paths.Validate(r[5], false);
             if (c.Suffixes.ContainsKey(suffix)) throw new FormatException("Duplicate path: " + suffix);
-            Control f = new Control(r[0], r[1]);
+            Control control = new Control(r[0], r[1]);
             string[] s = suffix.Split('/');
             Node node = c.root;
             // The trie is keyed from the last segment back to the first, so a lookup starts at the
@@ -65,7 +65,7 @@ internal sealed class Catalog {
                 node = next;
             }
             if (node.Hit != null) throw new FormatException("Ambiguous path: " + suffix);
-            node.Hit = f; c.Suffixes.Add(suffix, f); c.Sections.Add(r[0]);
+            node.Hit = control; c.Suffixes.Add(suffix, control); c.Sections.Add(r[0]);
         }
         if (c.Suffixes.Count == 0) throw new FormatException("Empty control catalog");
         return c;

@@ -19,9 +19,9 @@ internal static class VisibilityPolicy {
     }
 
     // Keys naming running text (descriptions, tips, body text) are blocks; the rest are labels.
-    internal static Role Classify(Control f) {
-        if (f == null) return Role.None;
-        return f.Key.Contains("Desc") || f.Key.Contains("Tip") || f.Key.Contains("Text") ? Role.Block : Role.Line;
+    internal static Role Classify(Control control) {
+        if (control == null) return Role.None;
+        return control.Key.Contains("Desc") || control.Key.Contains("Tip") || control.Key.Contains("Text") ? Role.Block : Role.Line;
     }
 
     internal static float LineEm(int lineHeight, int fontSize) => lineHeight > 0 && fontSize > 0 ? (float)lineHeight / fontSize : 1f;
